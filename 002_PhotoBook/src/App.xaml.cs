@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace PhotoBook
+{
+    public partial class App : Application
+    {
+    }
+}
