@@ -18,7 +18,7 @@ namespace UntitledProject1 {
         /// </summary>
         private static StrokeCollection EmptyStrokeCollection = new StrokeCollection();
 
-        private RepeatMode repeatMode = RepeatMode.Loop;
+        private RepeatMode repeatMode = RepeatMode.Once;
         private DispatcherTimer timer = null;
         /// <summary>
         /// 1 steps forward, -1 steps backward, 0 means stopped; Pause resets it to 0.
