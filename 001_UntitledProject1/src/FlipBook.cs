@@ -303,12 +303,15 @@ namespace UntitledProject1 {
         public void RemoveCurrentFrame() {
             // At least one frame always remains; a lone frame is emptied instead of removed.
             if (frames.Count > 1) {
+                // Kept before the removal, because the frame list's two-way SelectedIndex pushes
+                // -1 into CurrentIndex when the selected frame leaves it.
+                int index = currentIndex;
                 CurrentFrame.Clear();
                 frames.Remove(CurrentFrame);
-                // Re-assigning the same index re-clamps it and refreshes the onion skins. With
+                // Re-assigning that index re-clamps it and refreshes the onion skins. With
                 // three frames, removing index 2 moves to 1, while removing index 0 stays at 0 and
                 // shows the former second frame.
-                CurrentIndex = currentIndex;
+                CurrentIndex = index;
             }
             else {
                 CurrentFrame.Clear();
