@@ -300,9 +300,9 @@ namespace PhotoBook
 
         private void OnStartDragBack(object sender, MouseEventArgs e)
         {
-            // Only starts a drag when a previous spread exists, since LoadPages reads currentPage
-            // - 1. On the first spread the page is not turned (angle 40 or more), so the release's
-            // OnStopDrag falls back and keeps currentPage at 0.
+            // Only starts a drag when a previous spread exists; from the first one, stepping back
+            // would make LoadPages read index -2. There the page is not turned (angle 40 or more),
+            // so the release's OnStopDrag falls back and keeps currentPage at 0.
             if (currentPage <= 0) return;
 
             // Steps back one spread and draws it fully turned (angle 0), so dragging to the right
