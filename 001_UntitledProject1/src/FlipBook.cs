@@ -69,7 +69,8 @@ namespace UntitledProject1 {
             // set the defaults for the InkAttributes:
             drawAtt = new DrawingAttributes();
             drawAtt.FitToCurve = true;
-            drawAtt.Color = Colors.Black;
+            color = Colors.Black;
+            drawAtt.Color = color;
             w = 9;
             drawAtt.Width = w;
             drawAtt.Height = w;
@@ -416,7 +417,7 @@ namespace UntitledProject1 {
         /// the frame's strokes in ink serialized format
         /// </summary>
         public void Save(string path) {
-            FileStream fs = new FileStream(path, FileMode.Create);
+            using FileStream fs = new FileStream(path, FileMode.Create);
             fs.WriteByte((byte)repeatMode);
             // Only the low byte of each value is kept, so a rate above 255 reads back as a
             // different number.
@@ -431,7 +432,7 @@ namespace UntitledProject1 {
         public void Load(string path) {
             Pause();
 
-            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
+            using FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 
             // ReadByte returns -1 at end of stream, so a file shorter than two bytes yields -1 for
             // mode and rate.
