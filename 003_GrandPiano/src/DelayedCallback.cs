@@ -10,9 +10,11 @@ namespace GrandPiano {
 
     public static void Invoke(TimeSpan delay, Callback callback) {
       // This timer generates only one timeout notification.
-      // The work item is scheduled with the msec delay.
+      // The work item is scheduled with the msec delay. The callback holds the timer, so the
+      // timer is not collected before it fires.
 
-      new Timer(new TimerCallback(HandleTimeout), callback,
+      Timer timer = null;
+      timer = new Timer(delegate(object state) { GC.KeepAlive(timer); HandleTimeout(state); }, callback,
           delay, TimeSpan.FromMilliseconds(-1));
     }
 

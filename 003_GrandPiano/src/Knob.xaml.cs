@@ -66,6 +66,9 @@ namespace GrandPiano {
 
     private void OnStartMoveKnob(object sender, MouseButtonEventArgs e) {
       knob.CaptureMouse();
+      // The drag measures from where this press lands, not from where the last drag ended.
+      Point mouseDelta = GetMouseDelta();
+      previousAngle = Math.Atan2(mouseDelta.Y, mouseDelta.X) * 180 / Math.PI;
       // Capture keeps move events coming while the pointer leaves the grid. The handler is
       // attached on each press and detached on release.
       knob.PreviewMouseMove += new MouseEventHandler(Knob_PreviewMouseMove);

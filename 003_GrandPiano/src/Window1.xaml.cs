@@ -128,11 +128,13 @@ namespace GrandPiano
 
         public void Load(string fileName)
         {
-            FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+            using FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs);
             // The song is replaced before reading. A file that fails partway leaves only the
             // keyframes read so far.
             song = new List<Keyframe>();
+            // Rewind and Forward index the new song, so a load during playback restarts the index.
+            indexNextNote = 0;
             while (fs.Position < fs.Length)
             {
                 string str = br.ReadString();
@@ -365,10 +367,10 @@ namespace GrandPiano
 
                         // A song holding only the END keyframe plays no notes. The timer still
                         // runs until END's time.
+                        indexNextNote = 0;
                         if (song.Count > 1)
                         {
                             UpdateCurrentTime();
-                            indexNextNote = 0;
                             nextNoteToPlay = song[indexNextNote];
                         }
                     }
