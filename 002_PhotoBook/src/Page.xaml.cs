@@ -57,12 +57,13 @@ namespace PhotoBook
         }
 
         /// <summary>
-        /// Rebuilds the collection from BookPath and redraws the current spread.
+        /// Rebuilds the collection from BookPath and redraws the book from its first spread.
         /// </summary>
         public void InitPages()
         {
             collection = new ImageCollection();
             collection.Location = BookPath;
+            currentPage = 0;
 
             HideShadowMiddle();
             LoadPages();
@@ -98,7 +99,7 @@ namespace PhotoBook
             if (collection.Images.Count == 0) return;
 
             // The first spread has no left-hand page, so pageEvenTop is hidden and images 0, 1 and
-            // 2 fill the right page and the two pages beneath it.
+            // 2 fill the right page and the two pages beneath it, as far as the book has them.
             if (currentPage == 0)
             {
                 // this way were showing first image and not the image with number on it.
@@ -106,8 +107,10 @@ namespace PhotoBook
                 HideShadowMiddle();
                 pageEvenTop.Opacity = 0.0;
                 LoadOddTopPage(collection.Images[currentPage]);
-                LoadEvenBottomPage(collection.Images[currentPage + 1]);
-                LoadOddBottomPage(collection.Images[currentPage + 2]);
+                if (collection.Images.Count > 1)
+                    LoadEvenBottomPage(collection.Images[currentPage + 1]);
+                if (collection.Images.Count > 2)
+                    LoadOddBottomPage(collection.Images[currentPage + 2]);
             }
             else 
             {
@@ -131,6 +134,7 @@ namespace PhotoBook
             BitmapImage bmp = new BitmapImage(fileUri);
 
             pageEvenBottom.Source = bmp;
+            pageEvenBottom.Loaded -= new RoutedEventHandler(PageEvenBottom_Loaded);
             pageEvenBottom.Loaded += new RoutedEventHandler(PageEvenBottom_Loaded);
         }
 
@@ -140,6 +144,7 @@ namespace PhotoBook
             BitmapImage bmp = new BitmapImage(fileUri);
 
             pageEvenTop.Source = bmp;
+            pageEvenTop.Loaded -= new RoutedEventHandler(PageEvenTop_Loaded);
             pageEvenTop.Loaded += new RoutedEventHandler(PageEvenTop_Loaded);
         }
 
@@ -149,6 +154,7 @@ namespace PhotoBook
             BitmapImage bmp = new BitmapImage(fileUri);
 
             pageOddBottom.Source = bmp;
+            pageOddBottom.Loaded -= new RoutedEventHandler(PageOddBottom_Loaded);
             pageOddBottom.Loaded += new RoutedEventHandler(PageOddBottom_Loaded);
         }
 
@@ -158,6 +164,7 @@ namespace PhotoBook
             BitmapImage bmp = new BitmapImage(fileUri);
 
             pageOddTop.Source = bmp;
+            pageOddTop.Loaded -= new RoutedEventHandler(PageOddTop_Loaded);
             pageOddTop.Loaded += new RoutedEventHandler(PageOddTop_Loaded);
         }
 
