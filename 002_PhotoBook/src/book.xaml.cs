@@ -295,7 +295,6 @@ namespace PhotoBook
             {
                 FrameworkElement fe = sender as FrameworkElement;
                 fe.CaptureMouse();
-                Point pos = Mouse.GetPosition(pageOddTop);
 
                 // Records the press position so the first move yields a delta from here, not from
                 // an older drag.
@@ -323,7 +322,6 @@ namespace PhotoBook
 
             FrameworkElement fe = sender as FrameworkElement;
             fe.CaptureMouse();
-            Point pos = Mouse.GetPosition(pageOddTop);
 
             UpdateMousePos();
 
@@ -501,9 +499,7 @@ namespace PhotoBook
             // Maps angle 0..45 linearly onto 0..pageWidth. With pageWidth 300, angle 45 gives 300
             // and angle 15 gives 100.
             double percent = (100 * angle) / 45;
-            double x = (pageWidth * percent) / 100;
-
-            referenceX = x;
+            referenceX = (pageWidth * percent) / 100;
         }
 
         private void OnShowFold(object sender, MouseEventArgs e)
@@ -533,9 +529,7 @@ namespace PhotoBook
             double deltaX = currentMousePos.X - mouseX; // current x minus last x position
             double deltaY = currentMousePos.Y - mouseY; // current y minus last y position
 
-            Point delta = new Point(deltaX, deltaY);
-
-            return delta;
+            return new Point(deltaX, deltaY);
         }
 
         private void UpdateMousePos()
@@ -596,7 +590,6 @@ namespace PhotoBook
         private void UpdateMouseMoveBack(object sender, MouseEventArgs e)
         {
             FrameworkElement feSource = sender as FrameworkElement;
-            Point pos = Mouse.GetPosition(pageOddTop);
 
             if (!feSource.IsMouseCaptured)
                 feSource.ReleaseMouseCapture();
