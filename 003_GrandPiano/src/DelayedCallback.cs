@@ -15,7 +15,7 @@ namespace GrandPiano {
 
       Timer timer = null;
       timer = new Timer(delegate(object state) { GC.KeepAlive(timer); HandleTimeout(state); }, callback,
-          delay, TimeSpan.FromMilliseconds(-1));
+          delay, Timeout.InfiniteTimeSpan);
     }
 
     private static void HandleTimeout(object state) {

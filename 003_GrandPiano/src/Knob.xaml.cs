@@ -81,10 +81,7 @@ namespace GrandPiano {
 
     private void Knob_PreviewMouseMove(object sender, MouseEventArgs e) {
       Point mouseDelta = GetMouseDelta();
-      double y = mouseDelta.Y;
-      double x = mouseDelta.X;
-      double radian = Math.Atan2(y, x);
-      currentAngle = radian * 180 / Math.PI;
+      currentAngle = Math.Atan2(mouseDelta.Y, mouseDelta.X) * 180 / Math.PI;
 
       // don't allow a huge angle
       if (Math.Abs(currentAngle - previousAngle) < 130) {
@@ -118,8 +115,7 @@ namespace GrandPiano {
       Point mousePosition = Mouse.GetPosition(knob);
       double x = mousePosition.X - knob.Width / 2;
       double y = mousePosition.Y - knob.Width / 2;
-      Point delta = new Point(x, y);
-      return delta;
+      return new Point(x, y);
     }
   }
 }

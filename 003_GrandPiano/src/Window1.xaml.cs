@@ -116,11 +116,8 @@ namespace GrandPiano
             // note. Load reads them back in that order.
             foreach (Keyframe kf in song)
             {
-                string time = kf.Time.ToString();
-                bw.Write(time);
-
-                string note = kf.Note;
-                bw.Write(note);
+                bw.Write(kf.Time.ToString());
+                bw.Write(kf.Note);
             }
             bw.Close();
             fs.Close();
@@ -164,9 +161,7 @@ namespace GrandPiano
                 TimeSpan time = new TimeSpan(0, 0, minutes, seconds, milliseconds * 10);
 
                 string note = br.ReadString();
-                Keyframe keyframe = new Keyframe(time, note);
-
-                song.Add(keyframe);
+                song.Add(new Keyframe(time, note));
             }
             br.Close();
             fs.Close();
@@ -291,7 +286,7 @@ namespace GrandPiano
             if (!isPlaying)
             {
                 FrameworkElement elem = sender as FrameworkElement;
-                note = elem.Name.ToString();
+                note = elem.Name;
                 PlayNote();
             }
         }
@@ -338,8 +333,7 @@ namespace GrandPiano
         private void SetKeyframe(string note)
         {
             TimeSpan time = new TimeSpan(0, 0, min, sec, dec * 10);
-            Keyframe keyframe = new Keyframe(time, note);
-            song.Add(keyframe);
+            song.Add(new Keyframe(time, note));
         }
         #endregion
 
@@ -447,7 +441,7 @@ namespace GrandPiano
         /// </summary>
         private void tick_ElapsedRec(object sender, System.Timers.ElapsedEventArgs e)
         {
-            DelayedCallback.Invoke(TimeSpan.FromSeconds(0), delegate
+            DelayedCallback.Invoke(TimeSpan.Zero, delegate
         {
             recTime.Text = GetElapsedTime();
         });
@@ -455,7 +449,7 @@ namespace GrandPiano
 
         private void tick_ElapsedPlay(object sender, System.Timers.ElapsedEventArgs e)
         {
-            DelayedCallback.Invoke(TimeSpan.FromSeconds(0), delegate
+            DelayedCallback.Invoke(TimeSpan.Zero, delegate
         {
             UpdateCurrentTime();
             // This is an exact equality test against the END keyframe time. Playback stops only
@@ -534,8 +528,7 @@ namespace GrandPiano
         {
             // This sets totalTime from the last keyframe, so the song must not be empty. OnPlay
             // checks that first.
-            Keyframe keyframe = song[song.Count - 1];
-            totalTime = keyframe.Time;
+            totalTime = song[song.Count - 1].Time;
             double ms = (double)totalTime.Milliseconds / 10;
             double dec = Math.Floor(ms);
             int sec = totalTime.Seconds;
