@@ -71,9 +71,9 @@ namespace UntitledProject1 {
             drawAtt.FitToCurve = true;
             color = Colors.Black;
             drawAtt.Color = color;
-            w = 9;
-            drawAtt.Width = w;
-            drawAtt.Height = w;
+            width = 9;
+            drawAtt.Width = width;
+            drawAtt.Height = width;
 
             // make sure that all the bindings get set:
             OnPropertyChanged("InkColor");
@@ -182,12 +182,12 @@ namespace UntitledProject1 {
             }
         }
 
-        private double w;
+        private double width;
 
         public double InkWidth {
-            get { return w; }
+            get { return width; }
             set {
-                w = value;
+                width = value;
                 OnPropertyChanged("InkWidth");
                 UpdateAtt();
             }
@@ -484,8 +484,8 @@ namespace UntitledProject1 {
             // Changes the shared DrawingAttributes object in place, so anything already holding it
             // sees the new ink. Equal width and height give a round tip.
             drawAtt.Color = color;
-            drawAtt.Width = w;
-            drawAtt.Height = w;
+            drawAtt.Width = width;
+            drawAtt.Height = width;
 
             OnPropertyChanged("InkAttributes");
         }
