@@ -128,44 +128,38 @@ namespace PhotoBook
             }
         }
 
-        public void LoadEvenBottomPage(string page)
+        /// <summary>
+        /// Shows the picture at path on the page. Its Loaded handler is removed before it is added,
+        /// so each page holds it once.
+        /// </summary>
+        private void LoadPage(Image page, string path, RoutedEventHandler loadedHandler)
         {
-            Uri fileUri = new Uri(Path.Combine("file://", page));
+            Uri fileUri = new Uri(Path.Combine("file://", path));
             BitmapImage bmp = new BitmapImage(fileUri);
 
-            pageEvenBottom.Source = bmp;
-            pageEvenBottom.Loaded -= new RoutedEventHandler(PageEvenBottom_Loaded);
-            pageEvenBottom.Loaded += new RoutedEventHandler(PageEvenBottom_Loaded);
+            page.Source = bmp;
+            page.Loaded -= loadedHandler;
+            page.Loaded += loadedHandler;
+        }
+
+        public void LoadEvenBottomPage(string page)
+        {
+            LoadPage(pageEvenBottom, page, new RoutedEventHandler(PageEvenBottom_Loaded));
         }
 
         public void LoadEvenTopPage(string page)
         {
-            Uri fileUri = new Uri(Path.Combine("file://", page));
-            BitmapImage bmp = new BitmapImage(fileUri);
-
-            pageEvenTop.Source = bmp;
-            pageEvenTop.Loaded -= new RoutedEventHandler(PageEvenTop_Loaded);
-            pageEvenTop.Loaded += new RoutedEventHandler(PageEvenTop_Loaded);
+            LoadPage(pageEvenTop, page, new RoutedEventHandler(PageEvenTop_Loaded));
         }
 
         public void LoadOddBottomPage(string page)
         {
-            Uri fileUri = new Uri(Path.Combine("file://", page));
-            BitmapImage bmp = new BitmapImage(fileUri);
-
-            pageOddBottom.Source = bmp;
-            pageOddBottom.Loaded -= new RoutedEventHandler(PageOddBottom_Loaded);
-            pageOddBottom.Loaded += new RoutedEventHandler(PageOddBottom_Loaded);
+            LoadPage(pageOddBottom, page, new RoutedEventHandler(PageOddBottom_Loaded));
         }
 
         public void LoadOddTopPage(string page)
         {
-            Uri fileUri = new Uri(Path.Combine("file://", page));
-            BitmapImage bmp = new BitmapImage(fileUri);
-
-            pageOddTop.Source = bmp;
-            pageOddTop.Loaded -= new RoutedEventHandler(PageOddTop_Loaded);
-            pageOddTop.Loaded += new RoutedEventHandler(PageOddTop_Loaded);
+            LoadPage(pageOddTop, page, new RoutedEventHandler(PageOddTop_Loaded));
         }
 
         #endregion
