@@ -67,8 +67,7 @@ namespace GrandPiano {
     private void OnStartMoveKnob(object sender, MouseButtonEventArgs e) {
       knob.CaptureMouse();
       // The drag measures from where this press lands, not from where the last drag ended.
-      Point mouseDelta = GetMouseDelta();
-      previousAngle = Math.Atan2(mouseDelta.Y, mouseDelta.X) * 180 / Math.PI;
+      previousAngle = GetMouseAngle();
       // Capture keeps move events coming while the pointer leaves the grid. The handler is
       // attached on each press and detached on release.
       knob.PreviewMouseMove += new MouseEventHandler(Knob_PreviewMouseMove);
@@ -80,8 +79,7 @@ namespace GrandPiano {
     }
 
     private void Knob_PreviewMouseMove(object sender, MouseEventArgs e) {
-      Point mouseDelta = GetMouseDelta();
-      currentAngle = Math.Atan2(mouseDelta.Y, mouseDelta.X) * 180 / Math.PI;
+      currentAngle = GetMouseAngle();
 
       // don't allow a huge angle
       if (Math.Abs(currentAngle - previousAngle) < 130) {
@@ -116,6 +114,14 @@ namespace GrandPiano {
       double x = mousePosition.X - knob.Width / 2;
       double y = mousePosition.Y - knob.Width / 2;
       return new Point(x, y);
+    }
+
+    /// <summary>
+    /// The pointer's angle about the knob's centre, in degrees.
+    /// </summary>
+    private double GetMouseAngle() {
+      Point mouseDelta = GetMouseDelta();
+      return Math.Atan2(mouseDelta.Y, mouseDelta.X) * 180 / Math.PI;
     }
   }
 }
